@@ -14,7 +14,7 @@ namespace iceman_bin_reader
      /// the first column.
      /// </summary>
      private int count, events; 
-     private int firstpkt = 0;
+     private int[] firstpkt = new int[8];
      private int pktctr = 0;
      /// <summary>
      /// Counts resyncs per device slot, not the number of lost packets.
@@ -84,7 +84,7 @@ namespace iceman_bin_reader
             file2 = new StreamWriter("a2.txt");
             file3 = new StreamWriter("a3e1.txt");
             file4 = new StreamWriter("all.txt");
-            firstpkt = 0;
+            firstpkt = new int[8];
             try
             {
                int a; 
@@ -120,8 +120,8 @@ namespace iceman_bin_reader
                         }
                      }
 
-                     // A read of 28 bytes or fewer is not scanned for packets.
-                     if (count > 28)
+                     // Every read is scanned for packets, a short last one too.
+                     if (count > 0)
                      {
                         // pktctr is kept across reads, so a packet split between two chunks is put
                         // back together.
@@ -198,18 +198,17 @@ namespace iceman_bin_reader
             // The packet number is little-endian in bytes 2 and 3: 0x34, 0x12 give 0x1234 = 4660.
             pktnum[a] = Convert.ToUInt16(pkt[2] + (pkt[3] * 256));
 
-            // firstpkt is shared by all devices, so only the first packet of the run seeds its
-            // device's expected number. The seed is pktnum + 1, so this packet falls into the
-            // break path and is not written; the next in-sequence packet resyncs with a gap of 0.
-            // Other device slots start out expecting 0.
-            if (firstpkt == 0)
+            // The first packet of each device in the run seeds its expected number. The seed is
+            // pktnum + 1, so this packet falls into the break path and is not written; the next
+            // in-sequence packet resyncs with a gap of 0.
+            if (firstpkt[a] == 0)
             {
                if (pktnum[a] < 65535)
                   lastpktnum[a] = Convert.ToUInt16(pktnum[a] + 1);
                else 
                   lastpktnum[a] = Convert.ToUInt16(0);
 					
-               firstpkt = 1;
+               firstpkt[a] = 1;
             }
 
             // A packet is in sequence when it equals lastpktnum, and skipovr > 0 means a break
@@ -229,8 +228,7 @@ namespace iceman_bin_reader
                   c = pktnum[a] - lastgoodpktnum[a];
                }
 
-               // Gaps of 100 or more are not filled, skipovr stays set, and this packet is not
-               // decoded.
+               // Gaps of 100 or more are not filled, but the packet still resyncs and is decoded.
                if (c < 100)
                {
                   for (b = 0; b < c; b++)
@@ -255,8 +253,8 @@ namespace iceman_bin_reader
                         file4.WriteLine(String.Format("{0:d6} ", events) + String.Format("{0:d6} ", pktnum[a]) + String.Format("{0:d6} ", lastx[0,3]) + String.Format("{0:d6} ", lasty[0,3]) + String.Format("{0:d6} ", lastz[0,3]) + String.Format("{0:d6} ", lastx[1,3]) + String.Format("{0:d6} ", lasty[1,3]) + String.Format("{0:d6} ", lastz[1,3]) + String.Format("{0:d6} ", lastx[2,3]) + String.Format("{0:d6} ", lasty[2,3]) + String.Format("{0:d6} ", lastz[2,3]));
                      }
                   }
-                  skipovr[a] = 0;
                }
+               skipovr[a] = 0;
             }
             else
             {
@@ -362,14 +360,14 @@ namespace iceman_bin_reader
 
 				pktnum[a] = Convert.ToUInt16(pkt[2] | (pkt[3] << 8));
 
-            if (firstpkt == 0)
+            if (firstpkt[a] == 0)
             {
                if (pktnum[a] < 65535)
                   lastpktnum[a] = Convert.ToUInt16(pktnum[a] + 1);
 					else 
                   lastpktnum[a] = Convert.ToUInt16(0);
 					
-               firstpkt = 1;
+               firstpkt[a] = 1;
             }
 
             if ((pktnum[a] == lastpktnum[a]) && (skipovr[a] > 0))
@@ -394,8 +392,8 @@ namespace iceman_bin_reader
                         file2.WriteLine(String.Format("{0:d6} ", events) + String.Format("{0:d6} ", pktnum[a]) + String.Format("{0:d6} ", lastx[a,3]) + String.Format("{0:d6} ", lasty[a,3]) + String.Format("{0:d6} ", lastz[a,3]));
                      }
                   }
-                  skipovr[a] = 0;
                }
+               skipovr[a] = 0;
             }
             else
             {
@@ -466,14 +464,14 @@ namespace iceman_bin_reader
 
 				pktnum[a] = Convert.ToUInt16(pkt[2] | (pkt[3] << 8));
 
-            if (firstpkt == 0)
+            if (firstpkt[a] == 0)
             {
                if (pktnum[a] < 65535)
                   lastpktnum[a] = Convert.ToUInt16(pktnum[a] + 1);
 					else 
                   lastpktnum[a] = Convert.ToUInt16(0);
 					
-               firstpkt = 1;
+               firstpkt[a] = 1;
             }
 
             if ((pktnum[a] == lastpktnum[a]) && (skipovr[a] > 0))
@@ -498,8 +496,8 @@ namespace iceman_bin_reader
                         file3.WriteLine(String.Format("{0:d6} ", events) + String.Format("{0:d6} ", pktnum[a]) + String.Format("{0:d6} ", lastx[a,3]) + String.Format("{0:d6} ", lasty[a,3]) + String.Format("{0:d6} ", lastz[a,3]));
                      }
                   }
-                  skipovr[a] = 0;
                }
+               skipovr[a] = 0;
             }
             else
             {
@@ -563,9 +561,9 @@ namespace iceman_bin_reader
       }
 
       /// <summary>
-      /// Registers a new device code in the first empty id slot, keeps a copy of the frame in
-      /// dev_pkt, then writes it out. An id of 0 marks a free slot, and once all eight slots are
-      /// taken a new code is not stored.
+      /// Registers a new code of the eight that filewrite writes in the first empty id slot, keeps
+      /// a copy of the frame in dev_pkt, then writes it out. An id of 0 marks a free slot. Other
+      /// codes take no slot, so they cannot fill the slots of the eight devices.
       /// </summary>
       private void parse_pkt()
       {
@@ -583,13 +581,14 @@ namespace iceman_bin_reader
             }
          }
 
-         if (b == 0)
+         if ((b == 0) && ((pkt[1] == 161) || (pkt[1] == 162) || (pkt[1] == 163) || (pkt[1] == 225) || (pkt[1] == 241) || (pkt[1] == 193) || (pkt[1] == 177) || (pkt[1] == 209)))
          {
             for (a = 0; a < 8; a++)
             {
                if (id[a] == 0)
                {
                   id[a] = pkt[1];
+                  c = a;
                   break;
                }
             }

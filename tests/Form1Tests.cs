@@ -62,7 +62,9 @@ namespace iceman_bin_reader
 			byte[] last = Frame(161, 11, 2030);
 			last[22] = 0x00; last[23] = 0xF8; last[24] = 0xFF; last[25] = 0x0F; last[26] = 0x00; last[27] = 0x00;
 
-			Form1 form = ClickStart(Frame(161, 10, 2000), Frame(162, 0, 1000), Frame(163, 0, 3000), Frame(225, 0, 2048), last);
+			// Each device's first packet only seeds its sequence.
+			Form1 form = ClickStart(Frame(161, 10, 2000), Frame(162, 0, 0), Frame(163, 0, 0), Frame(225, 0, 0),
+				Frame(162, 1, 1000), Frame(163, 1, 3000), Frame(225, 1, 2048), last);
 
 			Assert.Equal(new[] {
 				"000000 000011 000000 -002047 002048 ",
@@ -70,19 +72,19 @@ namespace iceman_bin_reader
 				"000000 000011 000015 000014 000013 ",
 				"000000 000011 000018 000017 000016 " }, File.ReadAllLines("a1.txt"));
 			Assert.Equal(new[] {
-				"000000 000000 001039 001038 001037 ",
-				"000000 000000 001042 001041 001040 ",
-				"000000 000000 001045 001044 001043 ",
-				"000000 000000 001048 001047 001046 " }, File.ReadAllLines("a2.txt"));
+				"000000 000001 001039 001038 001037 ",
+				"000000 000001 001042 001041 001040 ",
+				"000000 000001 001045 001044 001043 ",
+				"000000 000001 001048 001047 001046 " }, File.ReadAllLines("a2.txt"));
 			Assert.Equal(new[] {
-				"000000 000000 -000961 -000962 -000963 ",
-				"000000 000000 -000958 -000959 -000960 ",
-				"000000 000000 -000955 -000956 -000957 ",
-				"000000 000000 -000952 -000953 -000954 ",
-				"000000 000000 -000009 -000010 -000011 ",
-				"000000 000000 -000006 -000007 -000008 ",
-				"000000 000000 -000003 -000004 -000005 ",
-				"000000 000000 000000 -000001 -000002 " }, File.ReadAllLines("a3e1.txt"));
+				"000000 000001 -000961 -000962 -000963 ",
+				"000000 000001 -000958 -000959 -000960 ",
+				"000000 000001 -000955 -000956 -000957 ",
+				"000000 000001 -000952 -000953 -000954 ",
+				"000000 000001 -000009 -000010 -000011 ",
+				"000000 000001 -000006 -000007 -000008 ",
+				"000000 000001 -000003 -000004 -000005 ",
+				"000000 000001 000000 -000001 -000002 " }, File.ReadAllLines("a3e1.txt"));
 			Assert.Equal(new[] {
 				"000000 000011 000000 -002047 002048 001039 001038 001037 -000961 -000962 -000963 ",
 				"000000 000011 000012 000011 000010 001042 001041 001040 -000958 -000959 -000960 ",
@@ -110,9 +112,10 @@ namespace iceman_bin_reader
 				Frame(161, 0, 1300),      // wraps from 65535 to 0 in sequence
 				Frame(161, 3, 1400),      // break: 1 was expected, not written
 				Frame(161, 4, 1500),      // resync: 4 - 1 = 3 fill groups, then decoded
-				Frame(162, 0, 2000),      // other slots expect 0
-				Frame(162, 100, 2100),    // break: 1 was expected
-				Frame(162, 101, 2200));   // gap of 101 - 1 = 100: no fill, not decoded
+				Frame(162, 50, 2000),     // each device seeds its own slot: not written
+				Frame(162, 51, 2100),     // resync with a gap of 0
+				Frame(162, 151, 2200),    // break: 52 was expected, not written
+				Frame(162, 152, 2300));   // gap of 152 - 52 = 100: no fill, but decoded
 
 			string[] a1 = File.ReadAllLines("a1.txt");
 			Assert.Equal(Enumerable.Repeat("065534", 4).Concat(Enumerable.Repeat("065535", 4))
@@ -121,19 +124,21 @@ namespace iceman_bin_reader
 				Assert.Equal(a1[8 + j % 4].Substring(14), a1[12 + j].Substring(14));
 			Assert.Equal("000000 000004 000539 000538 000537 ", a1[24]);
 			Assert.Equal(28, File.ReadAllLines("all.txt").Length);
-			Assert.Equal(new[] { "000000", "000000", "000000", "000000" }, PktnumColumn(File.ReadAllLines("a2.txt")));
+			Assert.Equal(Enumerable.Repeat("000051", 4).Concat(Enumerable.Repeat("000152", 4)), PktnumColumn(File.ReadAllLines("a2.txt")));
 		}
 
 		[Fact]
 		public void FramingRules()
 		{
-			byte[][] parts = new byte[19][];
+			byte[][] parts = new byte[21][];
 			parts[0] = Frame(161, 0, 1000);
 			parts[1] = Frame(162, 0, 1000).Concat(new byte[] { 0 }).ToArray();  // not followed by 165: dropped
 			for (int i = 2; i < 17; i++)
-				parts[i] = Frame(170, 0, 1000);  // a code outside the lists
+				parts[i] = Frame(i, 0, 1000);  // codes outside the lists, which take no device slot
 			parts[17] = Frame(161, 1, 1100);  // bytes 477..504: split across the first two chunks
 			parts[18] = Frame(161, 2, 1200);
+			parts[19] = Frame(163, 0, 1000);  // a new device after more than eight codes
+			parts[20] = Frame(163, 1, 1000);
 
 			ClickStart(parts);
 
@@ -141,7 +146,7 @@ namespace iceman_bin_reader
 			Assert.Equal(new[] { "000001", "000001", "000001", "000001", "000002", "000002", "000002", "000002" }, PktnumColumn(a1));
 			Assert.Equal("000000 000001 000939 000938 000937 ", a1[0]);
 			Assert.Empty(File.ReadAllLines("a2.txt"));
-			Assert.Empty(File.ReadAllLines("a3e1.txt"));
+			Assert.Equal(4, File.ReadAllLines("a3e1.txt").Length);
 		}
 
 		[Fact]
