@@ -206,7 +206,7 @@ namespace iceman_bin_reader
                if (pktnum[a] < 65535)
                   lastpktnum[a] = Convert.ToUInt16(pktnum[a] + 1);
                else 
-                  lastpktnum[a] = Convert.ToUInt16(0);
+                  lastpktnum[a] = 0;
 					
                firstpkt[a] = 1;
             }
@@ -343,7 +343,7 @@ namespace iceman_bin_reader
             if (pktnum[a] < 65535)
                lastpktnum[a] = Convert.ToUInt16(pktnum[a] + 1);
 				else 
-               lastpktnum[a] = Convert.ToUInt16(0);
+               lastpktnum[a] = 0;
 
          }
 			else if (pkt[1] == 162)
@@ -365,7 +365,7 @@ namespace iceman_bin_reader
                if (pktnum[a] < 65535)
                   lastpktnum[a] = Convert.ToUInt16(pktnum[a] + 1);
 					else 
-                  lastpktnum[a] = Convert.ToUInt16(0);
+                  lastpktnum[a] = 0;
 					
                firstpkt[a] = 1;
             }
@@ -447,7 +447,7 @@ namespace iceman_bin_reader
             if (pktnum[a] < 65535)
                lastpktnum[a] = Convert.ToUInt16(pktnum[a] + 1);
 				else 
-               lastpktnum[a] = Convert.ToUInt16(0);
+               lastpktnum[a] = 0;
 
 			}
 			else if ((pkt[1] == 163) || (pkt[1] == 225) || (pkt[1] == 241) || (pkt[1] == 193) || (pkt[1] == 177) || (pkt[1] == 209))
@@ -469,7 +469,7 @@ namespace iceman_bin_reader
                if (pktnum[a] < 65535)
                   lastpktnum[a] = Convert.ToUInt16(pktnum[a] + 1);
 					else 
-                  lastpktnum[a] = Convert.ToUInt16(0);
+                  lastpktnum[a] = 0;
 					
                firstpkt[a] = 1;
             }
@@ -551,7 +551,7 @@ namespace iceman_bin_reader
             if (pktnum[a] < 65535)
                lastpktnum[a] = Convert.ToUInt16(pktnum[a] + 1);
 				else 
-               lastpktnum[a] = Convert.ToUInt16(0);
+               lastpktnum[a] = 0;
 
 			}
 
